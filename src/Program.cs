@@ -1,0 +1,212 @@
+using System;
+using System.Linq;
+using System.IO;
+using System.Reflection;
+
+using Gif.Components;
+namespace Example
+{
+    /// <summary>
+    /// Console tool that encodes the .bmp frames of a folder into a looping GIF, either for one
+    /// folder ("dir-&lt;path&gt;") or for each Records&lt;n&gt; folder beside the executable over
+    /// an inclusive range.
+    /// </summary>
+    class ExampleMain
+    {
+        [STAThread]
+        static void Main(string[] args)
+        {
+            Console.WriteLine("\n");
+            Console.WriteLine("\n");
+            Console.Title = "Drabetro.example";
+            Console.WriteLine(@"
+                 ____  __.__                                     
+                |    |/ _|  |   ____   ____   ____   ______ ______
+                |      < |  |  /  _ \ /    \_/ __ \ /  ___//  ___/
+                |    |  \|  |_(  <_> )   |  \  ___/ \___ \ \___ \ 
+                |____|__ \____/\____/|___|  /\___  >____  >____  >
+                        \/                \/     \/     \/     \/ 
+                ");
+
+            Console.WriteLine("\n");
+            Console.WriteLine("\n");
+            Console.WriteLine("\n");
+            Console.WriteLine("\n");
+            Console.BackgroundColor = ConsoleColor.DarkGreen;
+            Console.ForegroundColor = ConsoleColor.Gray;
+            Console.WriteLine("*********** NECKLACE OF FENROVEL ************");
+
+            Console.WriteLine("\n");
+            Console.WriteLine("\n");
+            if (args.Length > 0)
+            {
+                //If directory param
+                string[] antLetra = args[0].Split('-');
+                // "dir-<path>" is split on every '-', so only the text up to the next '-' is used
+                // as the path.
+                if (antLetra[0] == "dir")//If dir parameter
+                {
+                    DirectoryGif(antLetra[1]);
+                    return;
+                }
+
+                // The range mode reads the second argument, so args[1] must exist as
+                // "<first>-<last>"; with only one argument the index fails before the try block
+                // and the exception goes unhandled.
+                string[] pars = args[1].Split('-');
+                Console.BackgroundColor = ConsoleColor.Black;
+                Console.ForegroundColor = ConsoleColor.Yellow;
+
+                Console.WriteLine("Generating Recorded gif Video \n");
+                try
+                {
+                    int tambahGif = Convert.ToInt32(pars[0]);
+
+                    // The upper bound is inclusive and reparsed each pass; if first is greater
+                    // than last no folder is processed. For "3-5" it handles Records3, Records4
+                    // and Records5.
+                    for (int i = tambahGif; i <= Convert.ToInt32(pars[1]); i++)
+                    {
+
+
+                        Console.WriteLine("");
+                        Console.WriteLine("");
+
+                        // Folders are resolved next to the entry assembly, not the working
+                        // directory, so "Records2" becomes "<exe folder>\Records2".
+                        String strPathDirectorio = (System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetEntryAssembly().Location)).ToString() + "\\Records" + i.ToString();
+                        DirectoryInfo dir = new DirectoryInfo(strPathDirectorio);
+                        
+                        Console.WriteLine("Starting with " + strPathDirectorio + "\n");
+
+                        // Frames are ordered by file creation time rather than by name, so copying
+                        // the files can reorder the animation.
+                        FileInfo[] bmpFiles = dir.GetFiles("*.bmp").OrderBy(p => p.CreationTime).ToArray();
+
+                        Console.WriteLine("Getted " + bmpFiles.Length + "Frames \n\n");
+                        int aux = 0;
+                        System.String[] s = new System.String[bmpFiles.Length];
+
+                        foreach(FileInfo file in bmpFiles) {
+                            
+                            Console.WriteLine("Fetching " + dir.ToString() + "\\" + file.Name);
+                            s[aux] = dir.ToString() + "\\" + file.Name;
+
+                            
+                            aux++;
+                        }
+                        Console.WriteLine("\n\n Generating.. gif");
+                        try
+                        {
+                            string strPath = strPathDirectorio + "\\" + i.ToString() + ".gif";
+                            AnimatedGifEncoder pngs = new AnimatedGifEncoder();
+                            pngs.Start(strPath);
+                            // The delay is in milliseconds, so each frame shows for half a second
+                            // and 10 frames make a 5 second loop.
+                            pngs.SetDelay(500);     
+                            
+                            // A repeat count of 0 makes the GIF loop forever.
+                            pngs.SetRepeat(0);
+
+                            for (int i_item = 0, n = s.Length; i_item < n; i_item++)
+                            {
+                                // Every slot was filled from bmpFiles, so this check only matters
+                                // if the array is longer than the files found.
+                                if (s[i_item] != null)
+                                {
+                                    pngs.AddFrame(System.Drawing.Image.FromFile(s[i_item]));
+                                }
+                            }
+                            
+                            pngs.Finish();
+                        }
+                        catch (Exception ex)
+                        {
+                            Console.WriteLine("Inside catch");
+                        }
+
+                        Console.WriteLine("Created" +strPathDirectorio + "\\" +i + ".gif");
+                        Console.WriteLine("Following with the next");
+                    }
+                }
+                catch (Exception ex)
+                {
+                    Console.WriteLine(ex.Message);
+                    Console.ReadKey();
+                }
+                Console.WriteLine("Finished, press a key to exit");
+                Console.ReadKey();
+            }
+            else
+            {
+                Console.BackgroundColor = ConsoleColor.White;
+                Console.ForegroundColor = ConsoleColor.Red;
+                Console.WriteLine("Bad use of the software, press a key to exit");
+                Console.ReadKey();
+            }
+        }
+
+        /// <summary>
+        /// Single-folder mode: writes Created.gif inside the given folder and waits for a key
+        /// before returning.
+        /// </summary>
+        static void DirectoryGif(string directory)
+        {
+            Console.BackgroundColor = ConsoleColor.Black;
+            Console.ForegroundColor = ConsoleColor.Yellow;
+
+            Console.WriteLine("Generating Recorded gif Video \n");
+
+            DirectoryInfo dir = new DirectoryInfo(directory);
+                        
+            Console.WriteLine("Starting with " + directory + "\n");
+
+            FileInfo[] bmpFiles = dir.GetFiles("*.bmp").OrderBy(p => p.CreationTime).ToArray();
+
+            Console.WriteLine("Getted " + bmpFiles.Length + "Frames \n\n");
+            int aux = 0;
+            System.String[] s = new System.String[bmpFiles.Length];
+
+            foreach (FileInfo file in bmpFiles)
+            {
+
+                Console.WriteLine("Fetching " + dir.ToString() + "\\" + file.Name);
+                s[aux] = dir.ToString() + "\\" + file.Name;
+
+
+                aux++;
+            }
+            Console.WriteLine("\n\n Generating.. gif");
+            try
+            {
+                string strPath = directory + "\\Created.gif";
+                AnimatedGifEncoder pngs = new AnimatedGifEncoder();
+                pngs.Start(strPath);
+                pngs.SetDelay(500);
+
+                pngs.SetRepeat(0);
+
+                for (int i_item = 0, n = s.Length; i_item < n; i_item++)
+                {
+                    if (s[i_item] != null)
+                    {
+                        pngs.AddFrame(System.Drawing.Image.FromFile(s[i_item]));
+                    }
+                }
+
+                pngs.Finish();
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine("Inside catch");
+            }
+
+            Console.WriteLine("Created" + directory + "\\created.gif");
+            Console.WriteLine("Press a key to exit");
+            Console.ReadKey();
+
+        }
+
+
+    }
+}
