@@ -41,9 +41,7 @@ namespace Example
             if (args.Length > 0)
             {
                 //If directory param
-                string[] antLetra = args[0].Split('-');
-                // "dir-<path>" is split on every '-', so only the text up to the next '-' is used
-                // as the path.
+                string[] antLetra = args[0].Split(new char[] { '-' }, 2);
                 if (antLetra[0] == "dir")//If dir parameter
                 {
                     DirectoryGif(antLetra[1]);
@@ -74,7 +72,7 @@ namespace Example
 
                         // Folders are resolved next to the entry assembly, not the working
                         // directory, so "Records2" becomes "<exe folder>\Records2".
-                        String strPathDirectorio = (System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetEntryAssembly().Location)).ToString() + "\\Records" + i.ToString();
+                        String strPathDirectorio = (System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetEntryAssembly().Location)).ToString() + Path.DirectorySeparatorChar + "Records" + i.ToString();
                         DirectoryInfo dir = new DirectoryInfo(strPathDirectorio);
                         
                         Console.WriteLine("Starting with " + strPathDirectorio + "\n");
@@ -89,8 +87,8 @@ namespace Example
 
                         foreach(FileInfo file in bmpFiles) {
                             
-                            Console.WriteLine("Fetching " + dir.ToString() + "\\" + file.Name);
-                            s[aux] = dir.ToString() + "\\" + file.Name;
+                            Console.WriteLine("Fetching " + dir.ToString() + Path.DirectorySeparatorChar + file.Name);
+                            s[aux] = dir.ToString() + Path.DirectorySeparatorChar + file.Name;
 
                             
                             aux++;
@@ -98,7 +96,7 @@ namespace Example
                         Console.WriteLine("\n\n Generating.. gif");
                         try
                         {
-                            string strPath = strPathDirectorio + "\\" + i.ToString() + ".gif";
+                            string strPath = strPathDirectorio + Path.DirectorySeparatorChar + i.ToString() + ".gif";
                             AnimatedGifEncoder pngs = new AnimatedGifEncoder();
                             pngs.Start(strPath);
                             // The delay is in milliseconds, so each frame shows for half a second
@@ -125,7 +123,7 @@ namespace Example
                             Console.WriteLine("Inside catch");
                         }
 
-                        Console.WriteLine("Created" +strPathDirectorio + "\\" +i + ".gif");
+                        Console.WriteLine("Created" +strPathDirectorio + Path.DirectorySeparatorChar +i + ".gif");
                         Console.WriteLine("Following with the next");
                     }
                 }
@@ -170,8 +168,8 @@ namespace Example
             foreach (FileInfo file in bmpFiles)
             {
 
-                Console.WriteLine("Fetching " + dir.ToString() + "\\" + file.Name);
-                s[aux] = dir.ToString() + "\\" + file.Name;
+                Console.WriteLine("Fetching " + dir.ToString() + Path.DirectorySeparatorChar + file.Name);
+                s[aux] = dir.ToString() + Path.DirectorySeparatorChar + file.Name;
 
 
                 aux++;
@@ -179,7 +177,7 @@ namespace Example
             Console.WriteLine("\n\n Generating.. gif");
             try
             {
-                string strPath = directory + "\\Created.gif";
+                string strPath = directory + Path.DirectorySeparatorChar + "Created.gif";
                 AnimatedGifEncoder pngs = new AnimatedGifEncoder();
                 pngs.Start(strPath);
                 pngs.SetDelay(500);
@@ -201,7 +199,7 @@ namespace Example
                 Console.WriteLine("Inside catch");
             }
 
-            Console.WriteLine("Created" + directory + "\\created.gif");
+            Console.WriteLine("Created" + directory + Path.DirectorySeparatorChar + "Created.gif");
             Console.WriteLine("Press a key to exit");
             Console.ReadKey();
 

@@ -1,5 +1,7 @@
 using System;
 using System.Diagnostics;
+using System.Drawing;
+using System.Drawing.Imaging;
 using System.IO;
 using Xunit;
 
@@ -13,6 +15,80 @@ namespace Example.Tests
         public void NoArgumentsSaysBadUse()
         {
             Assert.Contains("Bad use of the software", Run(ProgramExe, "").Output);
+        }
+
+        [Fact]
+        public void DirJobWritesLoopingGifInCreationOrder()
+        {
+            string folder = NewFolder("my-frames");
+            WriteFrame(Path.Combine(folder, "a.bmp"), Color.Red, -1);
+            WriteFrame(Path.Combine(folder, "b.bmp"), Color.Lime, -3);
+            WriteFrame(Path.Combine(folder, "c.bmp"), Color.Blue, -2);
+
+            Run(ProgramExe, "dir-" + folder);
+
+            using (Image gif = Image.FromFile(Path.Combine(folder, "Created.gif")))
+            {
+                Assert.Equal(3, gif.GetFrameCount(FrameDimension.Time));
+                Color[] expected = { Color.Lime, Color.Blue, Color.Red };
+                for (int i = 0; i < 3; i++)
+                {
+                    gif.SelectActiveFrame(FrameDimension.Time, i);
+                    Color pixel = ((Bitmap)gif).GetPixel(2, 2);
+                    // The codec keeps five bits a channel, so 255 comes back as 248.
+                    Assert.Equal(expected[i].R & 0xF8, pixel.R);
+                    Assert.Equal(expected[i].G & 0xF8, pixel.G);
+                    Assert.Equal(expected[i].B & 0xF8, pixel.B);
+                }
+                Assert.Equal(50, BitConverter.ToInt32(gif.GetPropertyItem(0x5100).Value, 0));
+                Assert.Equal(0, BitConverter.ToInt16(gif.GetPropertyItem(0x5101).Value, 0));
+            }
+        }
+
+        [Fact]
+        public void RangeJobWritesOneGifPerRecordsFolder()
+        {
+            string folder = NewFolder("range");
+            string exe = Path.Combine(folder, "Program.exe");
+            File.Copy(ProgramExe, exe);
+            for (int n = 1; n <= 3; n++)
+            {
+                Directory.CreateDirectory(Path.Combine(folder, "Records" + n));
+                for (int f = 0; f < n; f++)
+                {
+                    WriteFrame(Path.Combine(folder, "Records" + n, f + ".bmp"), Color.Blue, -f - 1);
+                }
+            }
+
+            Run(exe, "x 2-3");
+
+            Assert.False(File.Exists(Path.Combine(folder, "Records1", "1.gif")));
+            for (int n = 2; n <= 3; n++)
+            {
+                using (Image gif = Image.FromFile(Path.Combine(folder, "Records" + n, n + ".gif")))
+                {
+                    Assert.Equal(n, gif.GetFrameCount(FrameDimension.Time));
+                }
+            }
+        }
+
+        [Fact]
+        public void RangeThatIsNoNumberPrintsTheMessage()
+        {
+            string message = "";
+            try
+            {
+                Convert.ToInt32("a");
+            }
+            catch (FormatException ex)
+            {
+                message = ex.Message;
+            }
+
+            Result result = Run(ProgramExe, "x a-b");
+
+            Assert.Contains(message, result.Output);
+            Assert.Equal(0, result.ExitCode);
         }
 
         private class Result
@@ -34,6 +110,26 @@ namespace Example.Tests
                 process.WaitForExit();
                 return new Result { Output = output, ExitCode = process.ExitCode };
             }
+        }
+
+        private static string NewFolder(string name)
+        {
+            string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"), name);
+            Directory.CreateDirectory(folder);
+            return folder;
+        }
+
+        private static void WriteFrame(string path, Color color, int minutesAgo)
+        {
+            using (Bitmap bitmap = new Bitmap(4, 4))
+            {
+                using (Graphics graphics = Graphics.FromImage(bitmap))
+                {
+                    graphics.Clear(color);
+                }
+                bitmap.Save(path, ImageFormat.Bmp);
+            }
+            File.SetLastWriteTime(path, DateTime.Now.AddMinutes(minutesAgo));
         }
     }
 }
