@@ -70,8 +70,7 @@ namespace Gif.Components
             // Skip the codec's own extensions up to the image descriptor.
             while (gif[position] == 0x21)
             {
-                position += 2;
-                position = SkipBlocks(gif, position);
+                position = SkipBlocks(gif, position + 2);
             }
 
             // Graphic control extension holding the delay.
@@ -80,24 +79,24 @@ namespace Gif.Components
             Write(new byte[] { 0, 0 });
 
             int descriptor = gif[position + 9];
-            Write(gif, position, 9);
+            output.Write(gif, position, 9);
             position += 10;
             if ((descriptor & 0x80) != 0)
             {
                 output.WriteByte((byte)descriptor);
                 int size = 3 << ((descriptor & 7) + 1);
-                Write(gif, position, size);
+                output.Write(gif, position, size);
                 position += size;
             }
             else
             {
                 output.WriteByte((byte)(0x80 | (descriptor & 0x40) | (globalTable & 7)));
-                Write(gif, 13, 3 << ((globalTable & 7) + 1));
+                output.Write(gif, 13, 3 << ((globalTable & 7) + 1));
             }
 
             // LZW minimum code size, then the data sub-blocks up to their terminator.
             int end = SkipBlocks(gif, position + 1);
-            Write(gif, position, end - position);
+            output.Write(gif, position, end - position);
         }
 
         public void Finish()
@@ -124,11 +123,6 @@ namespace Gif.Components
         private void Write(byte[] bytes)
         {
             output.Write(bytes, 0, bytes.Length);
-        }
-
-        private void Write(byte[] bytes, int offset, int count)
-        {
-            output.Write(bytes, offset, count);
         }
     }
 }
