@@ -48,16 +48,15 @@ namespace Example
                     return;
                 }
 
-                // The range mode reads the second argument, so args[1] must exist as
-                // "<first>-<last>"; with only one argument the index fails before the try block
-                // and the exception goes unhandled.
-                string[] pars = args[1].Split('-');
                 Console.BackgroundColor = ConsoleColor.Black;
                 Console.ForegroundColor = ConsoleColor.Yellow;
 
                 Console.WriteLine("Generating Recorded gif Video \n");
                 try
                 {
+                    // The range mode reads the second argument as "<first>-<last>"; with only one
+                    // argument the index fails here and the catch below prints its message.
+                    string[] pars = args[1].Split('-');
                     int tambahGif = Convert.ToInt32(pars[0]);
 
                     // The upper bound is inclusive and reparsed each pass; if first is greater
@@ -112,18 +111,22 @@ namespace Example
                                 // if the array is longer than the files found.
                                 if (s[i_item] != null)
                                 {
-                                    pngs.AddFrame(System.Drawing.Image.FromFile(s[i_item]));
+                                    using (System.Drawing.Image frame = System.Drawing.Image.FromFile(s[i_item]))
+                                    {
+                                        pngs.AddFrame(frame);
+                                    }
                                 }
                             }
                             
                             pngs.Finish();
+                            Console.WriteLine("Created" +strPathDirectorio + Path.DirectorySeparatorChar +i + ".gif");
                         }
                         catch (Exception ex)
                         {
                             Console.WriteLine("Inside catch");
+                            Console.WriteLine(ex.Message);
                         }
 
-                        Console.WriteLine("Created" +strPathDirectorio + Path.DirectorySeparatorChar +i + ".gif");
                         Console.WriteLine("Following with the next");
                     }
                 }
@@ -188,18 +191,22 @@ namespace Example
                 {
                     if (s[i_item] != null)
                     {
-                        pngs.AddFrame(System.Drawing.Image.FromFile(s[i_item]));
+                        using (System.Drawing.Image frame = System.Drawing.Image.FromFile(s[i_item]))
+                        {
+                            pngs.AddFrame(frame);
+                        }
                     }
                 }
 
                 pngs.Finish();
+                Console.WriteLine("Created" + directory + Path.DirectorySeparatorChar + "Created.gif");
             }
             catch (Exception ex)
             {
                 Console.WriteLine("Inside catch");
+                Console.WriteLine(ex.Message);
             }
 
-            Console.WriteLine("Created" + directory + Path.DirectorySeparatorChar + "Created.gif");
             Console.WriteLine("Press a key to exit");
             Console.ReadKey();
 

@@ -43,6 +43,12 @@ namespace Example.Tests
                 Assert.Equal(50, BitConverter.ToInt32(gif.GetPropertyItem(0x5100).Value, 0));
                 Assert.Equal(0, BitConverter.ToInt16(gif.GetPropertyItem(0x5101).Value, 0));
             }
+
+            string bad = Path.Combine(folder, "d.bmp");
+            File.WriteAllText(bad, "no image");
+            string output = Run(ProgramExe, "dir-" + folder).Output;
+            Assert.Contains(MessageOf(() => Image.FromFile(bad)), output);
+            Assert.DoesNotContain("Created" + Path.Combine(folder, "Created.gif"), output);
         }
 
         [Fact]
@@ -51,7 +57,7 @@ namespace Example.Tests
             string folder = NewFolder("range");
             string exe = Path.Combine(folder, "Program.exe");
             File.Copy(ProgramExe, exe);
-            for (int n = 1; n <= 3; n++)
+            for (int n = 1; n <= 4; n++)
             {
                 Directory.CreateDirectory(Path.Combine(folder, "Records" + n));
                 for (int f = 0; f < n; f++)
@@ -59,9 +65,13 @@ namespace Example.Tests
                     WriteFrame(Path.Combine(folder, "Records" + n, f + ".bmp"), Color.Blue, -f - 1);
                 }
             }
+            string bad = Path.Combine(folder, "Records4", "bad.bmp");
+            File.WriteAllText(bad, "no image");
 
-            Run(exe, "x 2-3");
+            string output = Run(exe, "x 2-4").Output;
 
+            Assert.Contains(MessageOf(() => Image.FromFile(bad)), output);
+            Assert.DoesNotContain("Created" + Path.Combine(folder, "Records4", "4.gif"), output);
             Assert.False(File.Exists(Path.Combine(folder, "Records1", "1.gif")));
             for (int n = 2; n <= 3; n++)
             {
@@ -75,20 +85,28 @@ namespace Example.Tests
         [Fact]
         public void RangeThatIsNoNumberPrintsTheMessage()
         {
-            string message = "";
-            try
-            {
-                Convert.ToInt32("a");
-            }
-            catch (FormatException ex)
-            {
-                message = ex.Message;
-            }
-
             Result result = Run(ProgramExe, "x a-b");
 
-            Assert.Contains(message, result.Output);
+            Assert.Contains(MessageOf(() => Convert.ToInt32("a")), result.Output);
             Assert.Equal(0, result.ExitCode);
+
+            result = Run(ProgramExe, "x");
+
+            Assert.Contains(new IndexOutOfRangeException().Message, result.Output);
+            Assert.Equal(0, result.ExitCode);
+        }
+
+        private static string MessageOf(Action action)
+        {
+            try
+            {
+                action();
+            }
+            catch (Exception ex)
+            {
+                return ex.Message;
+            }
+            return "";
         }
 
         private class Result
