@@ -41,10 +41,10 @@ namespace Example
             if (args.Length > 0)
             {
                 //If directory param
-                string[] antLetra = args[0].Split(new char[] { '-' }, 2);
-                if (antLetra[0] == "dir")//If dir parameter
+                string[] argumentParts = args[0].Split(new char[] { '-' }, 2);
+                if (argumentParts[0] == "dir")//If dir parameter
                 {
-                    DirectoryGif(antLetra[1]);
+                    DirectoryGif(argumentParts[1]);
                     return;
                 }
 
