@@ -57,12 +57,12 @@ namespace Example
                     // The range mode reads the second argument as "<first>-<last>"; with only one
                     // argument the index fails here and the catch below prints its message.
                     string[] pars = args[1].Split('-');
-                    int tambahGif = Convert.ToInt32(pars[0]);
+                    int firstRecord = Convert.ToInt32(pars[0]);
 
                     // The upper bound is inclusive and reparsed each pass; if first is greater
                     // than last no folder is processed. For "3-5" it handles Records3, Records4
                     // and Records5.
-                    for (int i = tambahGif; i <= Convert.ToInt32(pars[1]); i++)
+                    for (int i = firstRecord; i <= Convert.ToInt32(pars[1]); i++)
                     {
 
 
