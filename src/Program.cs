@@ -96,14 +96,14 @@ namespace Example
                         try
                         {
                             string strPath = strPathDirectorio + Path.DirectorySeparatorChar + i.ToString() + ".gif";
-                            AnimatedGifEncoder pngs = new AnimatedGifEncoder();
-                            pngs.Start(strPath);
+                            AnimatedGifEncoder encoder = new AnimatedGifEncoder();
+                            encoder.Start(strPath);
                             // The delay is in milliseconds, so each frame shows for half a second
                             // and 10 frames make a 5 second loop.
-                            pngs.SetDelay(500);     
+                            encoder.SetDelay(500);     
                             
                             // A repeat count of 0 makes the GIF loop forever.
-                            pngs.SetRepeat(0);
+                            encoder.SetRepeat(0);
 
                             for (int i_item = 0, n = s.Length; i_item < n; i_item++)
                             {
@@ -113,12 +113,12 @@ namespace Example
                                 {
                                     using (System.Drawing.Image frame = System.Drawing.Image.FromFile(s[i_item]))
                                     {
-                                        pngs.AddFrame(frame);
+                                        encoder.AddFrame(frame);
                                     }
                                 }
                             }
                             
-                            pngs.Finish();
+                            encoder.Finish();
                             Console.WriteLine("Created" +strPathDirectorio + Path.DirectorySeparatorChar +i + ".gif");
                         }
                         catch (Exception ex)
@@ -181,11 +181,11 @@ namespace Example
             try
             {
                 string strPath = directory + Path.DirectorySeparatorChar + "Created.gif";
-                AnimatedGifEncoder pngs = new AnimatedGifEncoder();
-                pngs.Start(strPath);
-                pngs.SetDelay(500);
+                AnimatedGifEncoder encoder = new AnimatedGifEncoder();
+                encoder.Start(strPath);
+                encoder.SetDelay(500);
 
-                pngs.SetRepeat(0);
+                encoder.SetRepeat(0);
 
                 for (int i_item = 0, n = s.Length; i_item < n; i_item++)
                 {
@@ -193,12 +193,12 @@ namespace Example
                     {
                         using (System.Drawing.Image frame = System.Drawing.Image.FromFile(s[i_item]))
                         {
-                            pngs.AddFrame(frame);
+                            encoder.AddFrame(frame);
                         }
                     }
                 }
 
-                pngs.Finish();
+                encoder.Finish();
                 Console.WriteLine("Created" + directory + Path.DirectorySeparatorChar + "Created.gif");
             }
             catch (Exception ex)
