@@ -82,12 +82,12 @@ namespace Example
 
                         Console.WriteLine("Getted " + bmpFiles.Length + "Frames \n\n");
                         int aux = 0;
-                        System.String[] s = new System.String[bmpFiles.Length];
+                        System.String[] framePaths = new System.String[bmpFiles.Length];
 
                         foreach(FileInfo file in bmpFiles) {
                             
                             Console.WriteLine("Fetching " + dir.ToString() + Path.DirectorySeparatorChar + file.Name);
-                            s[aux] = dir.ToString() + Path.DirectorySeparatorChar + file.Name;
+                            framePaths[aux] = dir.ToString() + Path.DirectorySeparatorChar + file.Name;
 
                             
                             aux++;
@@ -105,13 +105,13 @@ namespace Example
                             // A repeat count of 0 makes the GIF loop forever.
                             encoder.SetRepeat(0);
 
-                            for (int i_item = 0, n = s.Length; i_item < n; i_item++)
+                            for (int i_item = 0, n = framePaths.Length; i_item < n; i_item++)
                             {
                                 // Every slot was filled from bmpFiles, so this check only matters
                                 // if the array is longer than the files found.
-                                if (s[i_item] != null)
+                                if (framePaths[i_item] != null)
                                 {
-                                    using (System.Drawing.Image frame = System.Drawing.Image.FromFile(s[i_item]))
+                                    using (System.Drawing.Image frame = System.Drawing.Image.FromFile(framePaths[i_item]))
                                     {
                                         encoder.AddFrame(frame);
                                     }
@@ -166,13 +166,13 @@ namespace Example
 
             Console.WriteLine("Getted " + bmpFiles.Length + "Frames \n\n");
             int aux = 0;
-            System.String[] s = new System.String[bmpFiles.Length];
+            System.String[] framePaths = new System.String[bmpFiles.Length];
 
             foreach (FileInfo file in bmpFiles)
             {
 
                 Console.WriteLine("Fetching " + dir.ToString() + Path.DirectorySeparatorChar + file.Name);
-                s[aux] = dir.ToString() + Path.DirectorySeparatorChar + file.Name;
+                framePaths[aux] = dir.ToString() + Path.DirectorySeparatorChar + file.Name;
 
 
                 aux++;
@@ -187,11 +187,11 @@ namespace Example
 
                 encoder.SetRepeat(0);
 
-                for (int i_item = 0, n = s.Length; i_item < n; i_item++)
+                for (int i_item = 0, n = framePaths.Length; i_item < n; i_item++)
                 {
-                    if (s[i_item] != null)
+                    if (framePaths[i_item] != null)
                     {
-                        using (System.Drawing.Image frame = System.Drawing.Image.FromFile(s[i_item]))
+                        using (System.Drawing.Image frame = System.Drawing.Image.FromFile(framePaths[i_item]))
                         {
                             encoder.AddFrame(frame);
                         }
