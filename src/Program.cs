@@ -71,7 +71,7 @@ namespace Example
 
                         // Folders are resolved next to the entry assembly, not the working
                         // directory, so "Records2" becomes "<exe folder>\Records2".
-                        String strPathDirectorio = (System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetEntryAssembly().Location)).ToString() + Path.DirectorySeparatorChar + "Records" + i.ToString();
+                        String strPathDirectorio = Path.GetDirectoryName(Assembly.GetEntryAssembly().Location) + Path.DirectorySeparatorChar + "Records" + i;
                         DirectoryInfo dir = new DirectoryInfo(strPathDirectorio);
                         
                         Console.WriteLine("Starting with " + strPathDirectorio + "\n");
@@ -82,7 +82,7 @@ namespace Example
 
                         Console.WriteLine("Getted " + bmpFiles.Length + "Frames \n\n");
                         int aux = 0;
-                        System.String[] framePaths = new System.String[bmpFiles.Length];
+                        string[] framePaths = new string[bmpFiles.Length];
 
                         foreach(FileInfo file in bmpFiles) {
                             
@@ -95,7 +95,7 @@ namespace Example
                         Console.WriteLine("\n\n Generating.. gif");
                         try
                         {
-                            string strPath = strPathDirectorio + Path.DirectorySeparatorChar + i.ToString() + ".gif";
+                            string strPath = strPathDirectorio + Path.DirectorySeparatorChar + i + ".gif";
                             AnimatedGifEncoder encoder = new AnimatedGifEncoder();
                             encoder.Start(strPath);
                             // The delay is in milliseconds, so each frame shows for half a second
@@ -105,7 +105,7 @@ namespace Example
                             // A repeat count of 0 makes the GIF loop forever.
                             encoder.SetRepeat(0);
 
-                            for (int i_item = 0, n = framePaths.Length; i_item < n; i_item++)
+                            for (int i_item = 0; i_item < framePaths.Length; i_item++)
                             {
                                 // Every slot was filled from bmpFiles, so this check only matters
                                 // if the array is longer than the files found.
@@ -166,7 +166,7 @@ namespace Example
 
             Console.WriteLine("Getted " + bmpFiles.Length + "Frames \n\n");
             int aux = 0;
-            System.String[] framePaths = new System.String[bmpFiles.Length];
+            string[] framePaths = new string[bmpFiles.Length];
 
             foreach (FileInfo file in bmpFiles)
             {
@@ -187,7 +187,7 @@ namespace Example
 
                 encoder.SetRepeat(0);
 
-                for (int i_item = 0, n = framePaths.Length; i_item < n; i_item++)
+                for (int i_item = 0; i_item < framePaths.Length; i_item++)
                 {
                     if (framePaths[i_item] != null)
                     {
